@@ -231,6 +231,14 @@ namespace PriroVel
 			Microsoft.Office.Interop.Outlook.Explorer explorer;
 			mailItemWrapper mailItemWrapper;
 
+			public ExplorerWrapper(Microsoft.Office.Interop.Outlook.Explorer explorer)
+			{
+				this.explorer = explorer;
+				mailItemWrapper = new mailItemWrapper(null);
+				explorer.InlineResponse += InlineResponseEventHandler;
+				explorer.InlineResponseClose += InlineResponseClose;
+			}
+
 			private void InlineResponseClose()
 			{
 				mailItemWrapper.resetMailItem(null);
@@ -254,6 +262,20 @@ namespace PriroVel
 		{
 			Microsoft.Office.Interop.Outlook.Inspector inspector;
 			mailItemWrapper mailItemWrapper;
+
+			public InspectorWrapper(Microsoft.Office.Interop.Outlook.Inspector inspector, Microsoft.Office.Interop.Outlook.MailItem mailItem)
+			{
+				this.inspector = inspector;
+				mailItemWrapper = new mailItemWrapper(mailItem);
+				((Microsoft.Office.Interop.Outlook.InspectorEvents_10_Event)inspector).Close += InspectorClose;
+			}
+
+			private void InspectorClose()
+			{
+				((Microsoft.Office.Interop.Outlook.InspectorEvents_10_Event)inspector).Close -= InspectorClose;
+				mailItemWrapper.resetMailItem(null);
+				removeFromList(this);
+			}
 
 			~InspectorWrapper()
 			{

@@ -129,6 +129,17 @@ namespace PriroVel
 		}
 
 
+		public void importConnectionButton_Click(Office.IRibbonControl control)
+		{
+			try {
+				TDConnectionInfo.importConnection();
+			}
+			catch (System.Exception e) {
+				TDUtils.showMessage(e.Message, TDStrings.BadAgentInfoCaption, MessageBoxIcon.Hand);
+				TDLogging.logStackTrace(e);
+			}
+		}
+
 		public void noopButton_Click(Office.IRibbonControl control)
 		{
 		}

@@ -14,7 +14,9 @@ namespace PriroVel
     [System.Security.Permissions.PermissionSetAttribute(System.Security.Permissions.SecurityAction.Demand, Name = "FullTrust")]
     public sealed partial class TDAddIn : Microsoft.Office.Tools.Outlook.OutlookAddInBase
     {
+        internal Microsoft.Office.Tools.CustomTaskPaneCollection CustomTaskPanes;
         private object missing = System.Type.Missing;
+        internal Microsoft.Office.Interop.Outlook.Application Application;
 
         [System.Diagnostics.DebuggerNonUserCode()]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
@@ -165,5 +167,29 @@ namespace PriroVel
         }
 
         #endregion
+    }
+
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "12.0.0.0")]
+    internal sealed partial class Globals
+    {
+        private Globals()
+        {
+        }
+
+        private static TDAddIn _TDAddIn;
+
+        private static global::Microsoft.Office.Tools.Outlook.Factory _factory;
+
+        internal static TDAddIn TDAddIn
+        {
+            get { return _TDAddIn; }
+            set { _TDAddIn = value; }
+        }
+
+        internal static global::Microsoft.Office.Tools.Outlook.Factory Factory
+        {
+            get { return _factory; }
+            set { _factory = value; }
+        }
     }
 }

@@ -19,7 +19,7 @@ namespace PriroVel
     {
         public enum ConnectionStatus{ ConnectionOK=0, NoConnection, SpaceNotFound, 
             BadVersion, BadUserPassword, ConnectionError, InvalidConnectionData, InternalError,
-            InvalidLicense,NotRegistered,Registered,NoLicense,BadPassword,BadUser,BadApp,WrongDistributor};
+            InvalidLicense,AlreadyConnected,NotRegistered,Registered,NoLicense,BadPassword,BadUser,BadApp,WrongDistributor};
 
         /// <summary>
         /// True for statuses that retrying cannot fix, such as a bad version, bad credentials, bad

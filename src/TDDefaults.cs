@@ -8,6 +8,16 @@ namespace PriroVel
     /// </summary>
     class TDDefaults
     {
+        /// <summary>
+        /// Values of DefaultAttachmentHandling: every attachment goes through the add-in's dialog,
+        /// or, with large files enabled, attachments under 20 MB stay with Outlook.
+        /// </summary>
+        public static class DefaultAttachmentStrategy
+        {
+            public const int AskIfUploadOk = 1;
+            public const int OutlookNativeSizeLimited = 2;
+        }
+
         private static int defaultExpireTime;
         private static string defaultPassword;
         private static bool defaultInlineAttachments;

@@ -301,6 +301,15 @@ namespace PriroVel {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to BrariTor.
+        /// </summary>
+        internal static string BrandedBrariTor {
+            get {
+                return ResourceManager.GetString("BrandedBrariTor", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Do you want to Team Drive (Team) space named &apos;{0}&apos;?.
         /// </summary>
         internal static string BrandedCreateSpaceQ {

@@ -66,6 +66,15 @@ namespace PriroVel
 
     public sealed partial class TDAddIn : OutlookAddInBase
     {
+        // Named MAPI property that carries the add-in's key on an envelope attachment.
+        public const string attachmentIDShema = "http://schemas.microsoft.com/mapi/string/{E7CE16A3-81AD-45CF-87E5-5546C0D9965F}/key";
+        private const string TD_DEFAULTS_PROPERTY = "TDDefaults";
+
+        private static TDAddIn loadedTDAddIn;
+        // Set while the add-in adds an envelope itself, so the attachment events leave it alone.
+        private static bool addingAttachment = false;
+        private EventHandling eventHandler;
+
         #region PUBLIC
 
         public static string getAttachmentKey(Outlook.Attachment attachment)
@@ -333,6 +342,80 @@ namespace PriroVel
             fS.Close();
 
             return enveloppePath;
+        }
+
+        /// <summary>
+        /// Commits the inline attachments whose link is still in the body; returns whether any
+        /// was committed. The others stay purgeable.
+        /// </summary>
+        private bool process_inlined_attachments(Outlook.MailItem mailItem, TDAttachments att)
+        {
+            bool processed = false;
+            string body = (mailItem.BodyFormat == Outlook.OlBodyFormat.olFormatHTML ? mailItem.HTMLBody : mailItem.Body) ?? "";
+            Attachment attachment;
+            int index = 0;
+            while ((attachment = att.getAttachmentAtIndex(index++)) != null)
+            {
+                if (attachment.inlined && attachment.publishedUrl != null && body.Contains(attachment.publishedUrl))
+                {
+                    att.commitAttachment(attachment.getKey());
+                    processed = true;
+                }
+            }
+            return processed;
+        }
+
+        /// <summary>
+        /// Uploads the file under a unique name, publishes it and records it on the current mail,
+        /// then puts a link into the body (inline) or attaches the HTML envelope carrying the key.
+        /// append marks a later file of the same batch, whose link follows the previous one.
+        /// </summary>
+        public void attachFile(string filePath, string originalFilePath, string myName, string publishName, string displayName, string password, int expireTime, bool inline, bool append)
+        {
+            Outlook.MailItem mailItem = GetCurrentMailItem();
+            TDAttachments atts = getAssociatedAttachments(mailItem);
+            Attachment att = atts.addAttachment(inline, filePath, originalFilePath, publishName, expireTime, password, publishName);
+            if (att == null)
+                return;
+            try
+            {
+                atts.publishFile(ref att);
+            }
+            finally
+            {
+                saveAssociatedAttachments(mailItem, atts);
+            }
+
+            if (inline)
+            {
+                if (mailItem.BodyFormat == Outlook.OlBodyFormat.olFormatHTML)
+                {
+                    string link = (append ? "" : "<br>") + "<p><a href=\"" + att.publishedUrl + "\">" + WebUtility.HtmlEncode(displayName) + "</a></p>";
+                    string html = mailItem.HTMLBody ?? "";
+                    int end = html.LastIndexOf("</body>", StringComparison.OrdinalIgnoreCase);
+                    mailItem.HTMLBody = end < 0 ? html + link : html.Insert(end, link);
+                }
+                else
+                {
+                    mailItem.Body = (mailItem.Body ?? "") + (append ? "" : "\r\n") + "\r\n" + displayName + ": " + att.publishedUrl;
+                }
+                return;
+            }
+
+            string envelope = attachmentEnvelope(publishName, ref att);
+            addingAttachment = true;
+            try
+            {
+                Outlook.Attachment outlookAttachment = mailItem.Attachments.Add(envelope, Outlook.OlAttachmentType.olByValue, Type.Missing, displayName);
+                Outlook.PropertyAccessor pacc = outlookAttachment.PropertyAccessor;
+                pacc.SetProperty(attachmentIDShema, att.getKey());
+                Marshal.ReleaseComObject(pacc);
+            }
+            finally
+            {
+                addingAttachment = false;
+                File.Delete(envelope);
+            }
         }
 
         public bool attachFile(string filePath, string originalFilePath, string displayName, bool append, bool isTDAttachment, bool largeFile = false)

@@ -975,6 +975,8 @@ namespace PriroVel
                     throw new TDException(TDStrings.InternalError, ex.Message);
                 }
 
+                rstr.Close();
+                response.close();
                 apiVersion = reply.version;
                 // Returns early, so ImportVersionsPath is set from "about" only on the fallback
                 // path.

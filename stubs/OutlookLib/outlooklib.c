@@ -100,7 +100,7 @@ static char *query(int handle, const char *request, const char *method, const un
     }
     if (handle > 0 && handle < MAX_HANDLES)
         sockets[handle] = fd;
-    snprintf(header, sizeof header, "%s %s HTTP/1.0\r\nHost: localhost\r\nContent-Length: %zu\r\nConnection: close\r\n\r\n", method, request, body_length);
+    snprintf(header, sizeof header, "%s %s HTTP/1.0\r\nHost: %s\r\nContent-Length: %zu\r\nConnection: close\r\n\r\n", method, request, getenv("OUTLOOKLIB_SERVER"), body_length);
     if (send_all(fd, header, strlen(header)) && send_all(fd, (const char *)body, body_length)) {
         char buffer[65536];
         ssize_t n;

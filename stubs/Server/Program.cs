@@ -334,7 +334,7 @@ namespace TDServer
         static object storeVersion(long spaceId, string spacePath, byte[] content, string user)
         {
             if (!state.spaces.Any(s => s.id == spaceId))
-                return new { result = false };
+                return new { result = false, newVersionId = 0, file = new { id = 0 } };
             int slash = spacePath.LastIndexOf('/');
             string folder = normalizeFolder(slash < 0 ? "" : spacePath.Substring(0, slash));
             string name = spacePath.Substring(slash + 1);

@@ -50,7 +50,7 @@ namespace PriroVel
 
             // The rename note is logged into the old file first, then the whole old file is
             // appended to the new path and the old file is deleted.
-            if (File.Exists(logPath))
+            if (path != logPath && File.Exists(logPath))
             {
                 //------------------------------------------------------
                 // File path is changing, preserve original log as a 'rename' action

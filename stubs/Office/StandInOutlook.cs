@@ -247,7 +247,7 @@ namespace OutlookStandIn
             if (BodyFormat == OlBodyFormat.olFormatHTML)
                 File.WriteAllText(Path.Combine(folder, "message.html"), HTMLBody);
             foreach (StandInAttachment attachment in Attachments)
-                attachment.SaveAsFile(Path.Combine(folder, attachment.DisplayName));
+                attachment.SaveAsFile(Path.Combine(folder, attachment.FileName));
             return folder;
         }
     }
@@ -295,11 +295,13 @@ namespace OutlookStandIn
             this.parent = parent;
             content = File.ReadAllBytes(path);
             PathName = path;
+            FileName = System.IO.Path.GetFileName(path);
             DisplayName = displayName;
             PropertyAccessor = new StandInPropertyAccessor();
         }
 
         public string DisplayName { get; set; }
+        public string FileName { get; private set; }
         public string PathName { get; private set; }
         public int Size { get { return content.Length; } }
         public OlAttachmentType Type { get { return OlAttachmentType.olByValue; } }
@@ -312,7 +314,7 @@ namespace OutlookStandIn
         {
             string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(path);
-            path = System.IO.Path.Combine(path, DisplayName);
+            path = System.IO.Path.Combine(path, FileName);
             SaveAsFile(path);
             return path;
         }

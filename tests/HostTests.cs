@@ -218,6 +218,30 @@ namespace PriroVel.Tests
         }
 
         [Fact]
+        public void AnInlineReplyInTheExplorerGetsTheLinkAndItsDeletePurges()
+        {
+            TDAddIn addIn = load();
+            string file = Env.TempFile(unique("reply.txt"), "for the inline reply");
+            Ui.Run(() =>
+            {
+                ExplorerWindow explorer = new ExplorerWindow(outlook, ribbon);
+                explorer.Show();
+                MailEditor reply = explorer.StartInlineReply();
+                outlook.CurrentInspector = null;
+                connect();
+                answerAttachmentDialog(true);
+                Assert.True(addIn.attachFile(file, file, Path.GetFileName(file), false, true));
+                string uploaded = Path.GetFileNameWithoutExtension(file) + "(1).txt";
+                Assert.Contains((string)onServer(uploaded)["publicUrl"], reply.Item.HTMLBody);
+
+                Assert.True(reply.Item.Delete());
+                Assert.Null(onServer(uploaded));
+                explorer.CloseInlineReply();
+                explorer.Close();
+            });
+        }
+
+        [Fact]
         public void SendWithoutALicensedConnectionAsksWhetherToSendAnyway()
         {
             TDAddIn addIn = load();

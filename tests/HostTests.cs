@@ -160,6 +160,38 @@ namespace PriroVel.Tests
         }
 
         [Fact]
+        public void DefaultsStoredOnAMailLastOneHour()
+        {
+            TDAddIn addIn = load();
+            Ui.Run(() =>
+            {
+                ComposeWindow compose = new ComposeWindow(outlook, ribbon);
+                compose.Show();
+                string password, title;
+                int expire;
+                bool inline, useForAll, standard;
+                addIn.storeDefaults("pass:word", "title:1", 7200, false, true);
+                addIn.getDefaults(out password, out title, out expire, out inline, out useForAll, out standard);
+                Assert.Equal(new object[] { "pass:word", "title:1", 7200, false, true, false }, new object[] { password, title, expire, inline, useForAll, standard });
+
+                // a record past its hour is cleared, and with it the choice to use it for all files
+                var property = compose.Editor.Item.UserProperties["TDDefaults"];
+                string expired = "7200:" + DateTime.Now.AddMinutes(-1).ToFileTimeUtc() + ":False:True:pw:t:True";
+                property.Value = Convert.ToBase64String(TDUtils.protectedData(Encoding.UTF8.GetBytes(expired)));
+                addIn.getDefaults(out password, out title, out expire, out inline, out useForAll, out standard);
+                Assert.False(useForAll);
+                Assert.False(standard);
+                Assert.Equal("", (string)property.Value);
+
+                // a record with a field too many is cleared too
+                property.Value = Convert.ToBase64String(TDUtils.protectedData(Encoding.UTF8.GetBytes(expired + ":extra")));
+                addIn.getDefaults(out password, out title, out expire, out inline, out useForAll, out standard);
+                Assert.Equal("", (string)property.Value);
+                compose.Close();
+            });
+        }
+
+        [Fact]
         public void OutlooksOwnAttachKeepsSmallFilesNativeOrAsksBehindTheLicenceCheck()
         {
             load();

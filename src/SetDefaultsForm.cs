@@ -26,6 +26,15 @@ namespace PriroVel {
 			FormUtils.setBoxLabel(TDStrings.OptionalPassword + ": ", ref this.passwordLabel, ref this.passwordBox);
 			FormUtils.setBoxLabel(TDStrings.LinkTitle + " ", ref this.linkTitleLabel, ref this.linkTitle);
 			FormUtils.alignLabel(ref this.expiryTimeLabel, this.expireyTime);
+
+			// The boxes start after the widest label, so all fields line up.
+			int shift = Math.Max(this.expiryTimeLabel.Width, Math.Max(this.passwordLabel.Width, this.linkTitleLabel.Width));
+			int newX = this.expiryTimeLabel.Location.X + shift;
+			FormUtils.shiftBox(newX, ref this.passwordBox);
+			FormUtils.shiftBox(newX, ref this.linkTitle);
+			int shiftExpire = newX - this.expireyTime.Location.X;
+			this.expireyTime.Location = FormUtils.shiftPoint(shiftExpire, this.expireyTime.Location);
+			this.expireTimeComboBox.Location = FormUtils.shiftPoint(shiftExpire, this.expireTimeComboBox.Location);
 			this.showPasswordCheckBox.Location = FormUtils.setPoint(this.passwordBox.Location.X, this.showPasswordCheckBox.Location);
 
 			ToolTip tip = FormUtils.getToolTip();

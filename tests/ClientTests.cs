@@ -17,19 +17,6 @@ namespace PriroVel.Tests
             TDUtils.noShow = true;
         }
 
-        static TDConnectionInfo.AgentInfo agent()
-        {
-            TDConnectionInfo.AgentInfo info = Env.Agent();
-            info.spaceId = Env.SpaceId();
-            return Env.UseConnection(info);
-        }
-
-        static Dictionary<string, object> listed(string name)
-        {
-            return Env.Api<Dictionary<string, object>[]>("getFullFolderContent?trashed=False&spaceId=" + Env.SpaceId() + "&filePath=%2F")
-                .FirstOrDefault(f => (string)f["name"] == name);
-        }
-
         static int status(string url)
         {
             try
@@ -47,7 +34,7 @@ namespace PriroVel.Tests
         [Fact]
         public void AgentUploadPublishCommentUnpublishAndDelete()
         {
-            TDConnectionInfo.AgentInfo info = agent();
+            TDConnectionInfo.AgentInfo info = Env.Connect();
             TDClient client = new TDClient(ref info);
             string stem = "report-" + Guid.NewGuid().ToString("N").Substring(0, 6);
             string file = Env.TempFile(stem + ".txt", "quarterly numbers");
@@ -68,13 +55,13 @@ namespace PriroVel.Tests
                 Assert.Equal("quarterly numbers", new WebClient().DownloadString(att.publishedUrl + "?password=pw"));
 
                 client.addComment(att, "sent to bob");
-                Assert.True((bool)listed(name)["hasComments"]);
+                Assert.True((bool)Env.OnServer(name)["hasComments"]);
 
                 client.unpublishAttachment(ref att);
                 Assert.Equal(410, status(att.publishedUrl + "?password=pw"));
 
                 client.deleteFile(ref att);
-                Assert.Null(listed(name));
+                Assert.Null(Env.OnServer(name));
             });
         }
 
@@ -96,7 +83,7 @@ namespace PriroVel.Tests
                 Attachment att = new Attachment(true, file, file, 7200, "", stem + ".txt");
                 Assert.True(client.uploadFile(ref att, null, stem + ".txt"));
                 Assert.True(att.fileId > 0);
-                Assert.NotNull(listed(stem + ".txt"));
+                Assert.NotNull(Env.OnServer(stem + ".txt"));
                 client.publishAttachment(ref att);
                 Assert.False(att.passwordProtected);
                 Assert.Equal("from the local client", new WebClient().DownloadString(att.publishedUrl));
@@ -106,7 +93,7 @@ namespace PriroVel.Tests
         [Fact]
         public void UploadAndPublishFailures()
         {
-            TDConnectionInfo.AgentInfo info = agent();
+            TDConnectionInfo.AgentInfo info = Env.Connect();
             TDClient client = new TDClient(ref info);
             string empty = Env.TempFile("empty.txt", "");
             string file = Env.TempFile("lost.txt", "nobody will see this");

@@ -42,19 +42,6 @@ namespace PriroVel.Tests
                 TDUtils.storeProtectedKey(key, name, json);
         }
 
-        static void connect()
-        {
-            TDConnectionInfo.AgentInfo info = Env.Agent();
-            info.spaceId = Env.SpaceId();
-            Env.UseConnection(info);
-        }
-
-        static Dictionary<string, object> onServer(string name)
-        {
-            return Env.Api<Dictionary<string, object>[]>("getFullFolderContent?trashed=False&spaceId=" + Env.SpaceId() + "&filePath=%2F")
-                .FirstOrDefault(f => (string)f["name"] == name);
-        }
-
         static void answerAttachmentDialog(bool inline, string password = "")
         {
             Ui.Answer<AttachmentsForm>(form =>
@@ -130,7 +117,7 @@ namespace PriroVel.Tests
                 compose.Ribbon.Control("attachFileButton2").PerformClick();
                 Assert.Equal(0, mail.Attachments.Count);
 
-                connect();
+                Env.Connect();
                 answerAttachmentDialog(false, "pw");
                 Assert.True(addIn.attachFile(one, one, Path.GetFileName(one), false, true));
                 answerAttachmentDialog(true);
@@ -144,17 +131,17 @@ namespace PriroVel.Tests
                 string one1 = Path.GetFileNameWithoutExtension(one) + "(1).txt";
                 Assert.Contains(Path.GetFileName(one), File.ReadAllText(saved));
                 Assert.DoesNotContain("Target-", File.ReadAllText(saved));
-                Assert.True((bool)onServer(one1)["publishPasswordSet"]);
+                Assert.True((bool)Env.OnServer(one1)["publishPasswordSet"]);
 
                 string two1 = Path.GetFileNameWithoutExtension(two) + "(1).txt";
-                string url = (string)onServer(two1)["publicUrl"];
+                string url = (string)Env.OnServer(two1)["publicUrl"];
                 Assert.Contains("<a href=\"" + url + "\">" + Path.GetFileName(two) + "</a>", mail.HTMLBody);
                 Assert.Equal(2, addIn.getAssociatedAttachments(mail).getAttachmentList().Split(new[] { "fileId" }, StringSplitOptions.None).Length - 1);
 
                 // "No Secure Attachment" leaves the file to Outlook: nothing is uploaded
                 Ui.Answer<AttachmentsForm>(form => Ui.Click(form, "StandardAttachmentButton"));
                 Assert.False(addIn.attachFile(one, "", "native.txt", false, false));
-                Assert.Null(onServer("native(1).txt"));
+                Assert.Null(Env.OnServer("native(1).txt"));
                 compose.Close();
             });
         }
@@ -227,24 +214,24 @@ namespace PriroVel.Tests
             {
                 ComposeWindow compose = new ComposeWindow(outlook, ribbon);
                 compose.Show();
-                connect();
+                Env.Connect();
                 answerAttachmentDialog(false);
                 addIn.attachFile(one, one, Path.GetFileName(one), false, true);
                 answerAttachmentDialog(true);
                 addIn.attachFile(two, two, Path.GetFileName(two), false, true);
                 string one1 = Path.GetFileNameWithoutExtension(one) + "(1).txt";
                 string two1 = Path.GetFileNameWithoutExtension(two) + "(1).txt";
-                Assert.NotNull(onServer(one1));
+                Assert.NotNull(Env.OnServer(one1));
 
                 compose.Editor.ShowItem();
                 compose.Editor.Attachments.SelectedIndex = 0;
                 compose.Editor.RemoveSelected();
                 Assert.Equal(0, compose.Editor.Item.Attachments.Count);
-                Assert.Null(onServer(one1));
-                Assert.NotNull(onServer(two1));
+                Assert.Null(Env.OnServer(one1));
+                Assert.NotNull(Env.OnServer(two1));
 
                 Assert.True(compose.Editor.Item.Delete());
-                Assert.Null(onServer(two1));
+                Assert.Null(Env.OnServer(two1));
                 compose.Close();
             });
         }
@@ -260,14 +247,14 @@ namespace PriroVel.Tests
                 explorer.Show();
                 MailEditor reply = explorer.StartInlineReply();
                 outlook.CurrentInspector = null;
-                connect();
+                Env.Connect();
                 answerAttachmentDialog(true);
                 Assert.True(addIn.attachFile(file, file, Path.GetFileName(file), false, true));
                 string uploaded = Path.GetFileNameWithoutExtension(file) + "(1).txt";
-                Assert.Contains((string)onServer(uploaded)["publicUrl"], reply.Item.HTMLBody);
+                Assert.Contains((string)Env.OnServer(uploaded)["publicUrl"], reply.Item.HTMLBody);
 
                 Assert.True(reply.Item.Delete());
-                Assert.Null(onServer(uploaded));
+                Assert.Null(Env.OnServer(uploaded));
                 explorer.CloseInlineReply();
                 explorer.Close();
             });
@@ -282,7 +269,7 @@ namespace PriroVel.Tests
             {
                 ComposeWindow compose = new ComposeWindow(outlook, ribbon);
                 compose.Show();
-                connect();
+                Env.Connect();
                 answerAttachmentDialog(true);
                 addIn.attachFile(file, file, Path.GetFileName(file), false, true);
                 compose.Editor.ShowItem();
@@ -317,14 +304,14 @@ namespace PriroVel.Tests
                 StandInMailItem mail = compose.Editor.Item;
                 mail.To = "bob@example.com";
                 mail.Subject = "Numbers";
-                connect();
+                Env.Connect();
                 answerAttachmentDialog(true);
                 addIn.attachFile(kept, kept, Path.GetFileName(kept), false, true);
                 answerAttachmentDialog(true);
                 addIn.attachFile(dropped, dropped, Path.GetFileName(dropped), true, true);
                 answerAttachmentDialog(false);
                 addIn.attachFile(enveloped, enveloped, Path.GetFileName(enveloped), false, true);
-                string droppedUrl = (string)onServer(Path.GetFileNameWithoutExtension(dropped) + "(1).txt")["publicUrl"];
+                string droppedUrl = (string)Env.OnServer(Path.GetFileNameWithoutExtension(dropped) + "(1).txt")["publicUrl"];
                 mail.HTMLBody = mail.HTMLBody.Replace(droppedUrl, "");
 
                 // ItemSent's steps after its licence check, in its order
@@ -337,9 +324,9 @@ namespace PriroVel.Tests
                 typeof(TDAddIn).GetMethod("addMetadataComment", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(addIn, new object[] { mail, att });
                 AttachmentProperty.removeAttachmentProperty(mail);
 
-                Assert.True((bool)onServer(Path.GetFileNameWithoutExtension(kept) + "(1).txt")["hasComments"]);
-                Assert.True((bool)onServer(Path.GetFileNameWithoutExtension(enveloped) + "(1).txt")["hasComments"]);
-                Assert.Null(onServer(Path.GetFileNameWithoutExtension(dropped) + "(1).txt"));
+                Assert.True((bool)Env.OnServer(Path.GetFileNameWithoutExtension(kept) + "(1).txt")["hasComments"]);
+                Assert.True((bool)Env.OnServer(Path.GetFileNameWithoutExtension(enveloped) + "(1).txt")["hasComments"]);
+                Assert.Null(Env.OnServer(Path.GetFileNameWithoutExtension(dropped) + "(1).txt"));
                 Assert.False(AttachmentProperty.hasAttachmentProperty(mail));
                 compose.Close();
             });

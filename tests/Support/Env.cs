@@ -69,6 +69,23 @@ namespace PriroVel.Tests
             return info;
         }
 
+        /// <summary>A stored, tested connection to the attachment space.</summary>
+        public static TDConnectionInfo.AgentInfo Connect()
+        {
+            TDConnectionInfo.AgentInfo info = Agent();
+            info.spaceId = SpaceId();
+            return UseConnection(info);
+        }
+
+        /// <summary>The file of that name in the space's top folder, as the server lists it; null when none.</summary>
+        public static Dictionary<string, object> OnServer(string name)
+        {
+            foreach (Dictionary<string, object> file in Api<Dictionary<string, object>[]>("getFullFolderContent?trashed=False&spaceId=" + SpaceId() + "&filePath=%2F"))
+                if ((string)file["name"] == name)
+                    return file;
+            return null;
+        }
+
         public static RegistryKey AddInRegistry()
         {
             return Registry.CurrentUser.CreateSubKey(AddInKey);

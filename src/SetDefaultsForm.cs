@@ -7,6 +7,8 @@ namespace PriroVel {
 	/// </summary>
 	public class SetDefaultsForm : System.Windows.Forms.Form {
 		private int convertExpiry;
+		// Ten 365-day years in seconds, the cap of the attachment dialog.
+		private int maxExpiry = (10*365*24*60*60);
 
 		public SetDefaultsForm() {
 			InitializeComponent();
@@ -69,6 +71,10 @@ namespace PriroVel {
 		private void expireUnitsChanged(object sender, EventArgs e) {
 			int[] units = { 3600, 86400, 86400 * 7 };
 			convertExpiry = units[this.expireTimeComboBox.SelectedIndex];
+			this.expireyTime.Maximum = (decimal)(maxExpiry / convertExpiry);
+			if (this.expireyTime.Value > this.expireyTime.Maximum) {
+				this.expireyTime.Value = this.expireyTime.Maximum;
+			}
 		}
 
 		private void showPasswordCheckBox_CheckedChanged(object sender, EventArgs e) {

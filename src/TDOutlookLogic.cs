@@ -537,7 +537,8 @@ namespace PriroVel
             // ban TDUtils from showing any error messges while do a background task
             // because any invisible and asynchron message would block the entire system
             backgroundShow = TDUtils.noShow;
-            // The previous noShow value is saved so that RunWorkerCompleted can put it back.
+            // The previous noShow value is saved so that RunWorkerCompleted, or the early return
+            // below, can put it back.
             TDUtils.noShow = true;
 
             if (!spaceConfig.isAgentSet())
@@ -545,6 +546,7 @@ namespace PriroVel
                 // no config data set. Until it is load - nothing else can be done here.
                 connectionStatus = TDClient.ConnectionStatus.NoConnection;
                 updateStatus();
+                TDUtils.noShow = backgroundShow;
                 return;
             }
 

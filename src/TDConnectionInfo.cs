@@ -252,10 +252,13 @@ namespace PriroVel
 			{
 				lock (connectionInfoLock)
 				{
-                    // loadConfigFile returns null on cancel or failure, and that null replaces the
-                    // current record and is stored too.
-                    tdAgentInfo = loadConfigFile(openFileDialog.FileName);
-			        saveConnectionInfo();
+                    // loadConfigFile returns null on cancel or failure, which keeps the current record.
+                    AgentInfo loaded = loadConfigFile(openFileDialog.FileName);
+                    if (loaded != null)
+                    {
+                        tdAgentInfo = loaded;
+			            saveConnectionInfo();
+                    }
 				}
 			}
 		}

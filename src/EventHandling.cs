@@ -103,7 +103,9 @@ namespace PriroVel
 				string key = TDAddIn.getAttachmentKey(attachment) ;
 				if (key != null)
 				{
-					TDAddIn.LoadedTDAddIn.getAssociatedAttachments(mailItem).deleteAttchment(key, true);
+					TDAttachments atts = TDAddIn.LoadedTDAddIn.getAssociatedAttachments(mailItem);
+					atts.deleteAttchment(key, true);
+					AttachmentProperty.setAttachmentProperty(mailItem, atts.getAttachmentList());
 				} 
 			}
 

@@ -119,7 +119,13 @@ namespace OutlookStandIn
             MethodInfo method = callbacks.GetType().GetMethod(callback);
             if (method == null)
                 throw new MissingMethodException(callbacks.GetType().Name, callback);
-            return method.Invoke(callbacks, new[] { argument });
+            // Office reports a callback's exception and goes on, so does this window.
+            try { return method.Invoke(callbacks, new[] { argument }); }
+            catch (TargetInvocationException e)
+            {
+                Console.Error.WriteLine(callback + ": " + e.InnerException);
+                return null;
+            }
         }
 
         /// <summary>Asks every callback again; callable from any thread.</summary>

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -15,10 +14,7 @@ namespace PriroVel.Tests
             Env.Install();
             OutlookStandIn.StandInHost.EnsureMachineGuid();
             TDUtils.noShow = false;
-            // The registration record is shared by every connection; each test starts from the stored one.
-            typeof(TDRegistration).GetField("regInfo", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            using (var key = Env.AddInRegistry())
-                key.DeleteValue("RegistrationInfo", false);
+            Env.ForgetRegistration();
         }
 
         static void waitForStatus(Form form)
@@ -63,6 +59,7 @@ namespace PriroVel.Tests
                 agent.Show();
                 waitForStatus(agent);
                 Assert.Equal(TDStrings.NoConnection, Ui.Field<Label>(agent, "StatusInfoLabel").Text);
+                Assert.False(TDUtils.noShow);   // messages are shown again after the check
                 Ui.AnswerFileDialog(file);
                 Ui.Answer<PasswordForm>(form => typePassword(form, "file-pw"));
                 Ui.Click(agent, "loadConnectionButton");

@@ -58,6 +58,25 @@ namespace PriroVel.Tests
         }
 
         [Fact]
+        public void DefaultsDialogCapsTheExpiryAtTenYears()
+        {
+            Ui.Run(() =>
+            {
+                SetDefaultsForm form = new SetDefaultsForm();
+                form.Show();
+                Ui.Field<ComboBox>(form, "expireTimeComboBox").SelectedIndex = 2;
+                NumericUpDown time = Ui.Field<NumericUpDown>(form, "expireyTime");
+                time.Value = time.Maximum;
+                Ui.Click(form, "saveButton");
+                Assert.InRange(TDDefaults.ExpireTime, 1, 10 * 365 * 86400);
+
+                form = new SetDefaultsForm();
+                Assert.Equal(TDDefaults.ExpireTime / (7 * 86400), (int)Ui.Field<NumericUpDown>(form, "expireyTime").Value);
+                form.Close();
+            });
+        }
+
+        [Fact]
         public void LargeFilesOffRestoresTheSavedOutlookLimit()
         {
             Ui.Run(() =>
@@ -176,6 +195,10 @@ namespace PriroVel.Tests
                 Ui.Answer<PasswordForm>(form => { Ui.Field<TextBox>(form, "passwordTextBox").Text = "wrong"; Ui.Click(form, "continueButton"); });
                 Ui.AnswerMessageBox(DialogResult.OK);   // wrong password
                 Ui.Answer<PasswordForm>(form => { Ui.Field<TextBox>(form, "passwordTextBox").Text = "file-pw"; Ui.Click(form, "continueButton"); });
+                new Ribbon().importConnectionButton_Click(new RibbonControl("importConnectionButton"));
+                // a cancelled import keeps the connection
+                Ui.AnswerFileDialog(file);
+                Ui.Answer<PasswordForm>(form => Ui.Click(form, "cancelButton"));
                 new Ribbon().importConnectionButton_Click(new RibbonControl("importConnectionButton"));
             });
             Assert.Equal(Env.User, TDConnectionInfo.UserName);

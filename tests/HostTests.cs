@@ -25,6 +25,7 @@ namespace PriroVel.Tests
         {
             Env.Install();
             StandInHost.EnsureMachineGuid();
+            Env.ForgetRegistration();
             TDUtils.noShow = false;
             outlook = new StandInApplication(Env.User, sent);
             host = new StandInHost(outlook);
@@ -84,6 +85,12 @@ namespace PriroVel.Tests
                 // the background check finds the agent registration and refreshes the controls
                 Ui.WaitFor(() => !explorer.Ribbon.Control("connectionButton").Enabled);
                 Assert.True(explorer.Ribbon.Control("agentButton").Enabled);
+                // stored no longer, so the compose ribbon's load starts no second check
+                using (var key = Env.AddInRegistry())
+                {
+                    key.DeleteValue("AgentInfo");
+                    key.DeleteValue("RegistrationInfo");
+                }
 
                 ComposeWindow compose = explorer.NewMail();
                 compose.Show();
@@ -93,11 +100,6 @@ namespace PriroVel.Tests
             });
             TDLogging.setLogging(log, false);
             Assert.Contains("*** Loaded: PriroVel " + Env.Version + " *** Outlook version: 16.0.0.0", File.ReadAllText(log));
-            using (var key = Env.AddInRegistry())
-            {
-                key.DeleteValue("AgentInfo");
-                key.DeleteValue("RegistrationInfo");
-            }
         }
 
         [Fact]
@@ -228,6 +230,7 @@ namespace PriroVel.Tests
                 compose.Editor.RemoveSelected();
                 Assert.Equal(0, compose.Editor.Item.Attachments.Count);
                 Assert.Null(Env.OnServer(one1));
+                Assert.DoesNotContain(Path.GetFileName(one), AttachmentProperty.getAttachmentProperty(compose.Editor.Item));
                 Assert.NotNull(Env.OnServer(two1));
 
                 Assert.True(compose.Editor.Item.Delete());

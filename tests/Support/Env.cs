@@ -86,6 +86,15 @@ namespace PriroVel.Tests
             return null;
         }
 
+        /// <summary>No registration stored or cached: the record is shared by every connection, and a
+        /// loading add-in with one stored starts its connection test in the background.</summary>
+        public static void ForgetRegistration()
+        {
+            typeof(TDRegistration).GetField("regInfo", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            using (RegistryKey key = AddInRegistry())
+                key.DeleteValue("RegistrationInfo", false);
+        }
+
         public static RegistryKey AddInRegistry()
         {
             return Registry.CurrentUser.CreateSubKey(AddInKey);

@@ -17,7 +17,7 @@ for _ in $(seq 100); do (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null && break;
 export TD_SERVER_URL=http://127.0.0.1:$port TD_SERVER_DATA=$work/server OUTLOOKLIB_SERVER=127.0.0.1:$port MONO_IOMAP=all
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 mkdir -p "$work/home"
-HOME="$work/home" xvfb-run -a mono "$runner" tests/bin/Debug/net48/PriroVel.Tests.dll -noshadow "$@" | tee "$work/out"
+HOME="$work/home" xvfb-run -a mono "$runner" tests/bin/Debug/net48/PriroVel.Tests.dll -noshadow -noappdomain "$@" | tee "$work/out"
 
 summary=$(grep -E "Total: [0-9]+" "$work/out" | tail -1)
 total=$(echo "$summary" | sed -E 's/.*Total: ([0-9]+).*/\1/')

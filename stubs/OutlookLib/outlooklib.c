@@ -4,6 +4,7 @@
  * server stand-in; the environment variable OUTLOOKLIB_SERVER ("host:port") says where it runs.
  * Replies are NUL-terminated UTF-8 kept per thread until that thread's next query.
  */
+#include <errno.h>
 #include <netdb.h>
 #include <stdarg.h>
 #include <stdint.h>
@@ -69,6 +70,8 @@ static int send_all(int fd, const char *data, size_t length)
 {
     while (length > 0) {
         ssize_t n = send(fd, data, length, 0);
+        if (n < 0 && errno == EINTR)
+            continue;
         if (n <= 0)
             return 0;
         data += n;
@@ -104,7 +107,11 @@ static char *query(int handle, const char *request, const char *method, const un
     if (send_all(fd, header, strlen(header)) && send_all(fd, (const char *)body, body_length)) {
         char buffer[65536];
         ssize_t n;
-        while ((n = recv(fd, buffer, sizeof buffer, 0)) > 0) {
+        /* Mono's collector stops threads with signals, and a socket with a timeout is not
+         * restarted after one: EINTR is no end of the answer. */
+        while ((n = recv(fd, buffer, sizeof buffer, 0)) > 0 || (n < 0 && errno == EINTR)) {
+            if (n < 0)
+                continue;
             response = realloc(response, length + (size_t)n + 1);
             memcpy(response + length, buffer, (size_t)n);
             length += (size_t)n;

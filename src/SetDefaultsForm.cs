@@ -58,7 +58,8 @@ namespace PriroVel {
 			} else {
 				this.expireTimeComboBox.SelectedIndex = 0;
 			}
-			this.expireyTime.Value = expire / convertExpiry;
+			// A stored expiry beyond ten years is shown at the cap, as in the attachment dialog.
+			this.expireyTime.Value = Math.Min(expire / convertExpiry, this.expireyTime.Maximum);
 
 			this.passwordBox.Text = TDDefaults.AttachmentPassword;
 			this.linkTitle.Text = TDDefaults.DefaultTitle;

@@ -105,7 +105,7 @@ namespace PriroVel
 				{
 					TDAttachments atts = TDAddIn.LoadedTDAddIn.getAssociatedAttachments(mailItem);
 					atts.deleteAttchment(key, true);
-					AttachmentProperty.setAttachmentProperty(mailItem, atts.getAttachmentList());
+					TDAddIn.LoadedTDAddIn.saveAssociatedAttachments(mailItem, atts);
 				} 
 			}
 

@@ -214,7 +214,7 @@ namespace PriroVel
 
             return new TDAttachments(att);
         }
-        private void saveAssociatedAttachments(Outlook.MailItem currentMailItem, TDAttachments att)
+        internal void saveAssociatedAttachments(Outlook.MailItem currentMailItem, TDAttachments att)
         {
             string value = att.getAttachmentList();
 

@@ -29,6 +29,7 @@ static class Program
         StandInApplication outlook = new StandInApplication(user, sent);
         StandInHost host = new StandInHost(outlook);
         Microsoft.Office.Core.IRibbonExtensibility ribbon = host.Load(typeof(PriroVel.TDAddIn));
+        Application.ThreadException += (sender, e) => Console.Error.WriteLine(e.Exception);
         Application.Run(new ExplorerWindow(outlook, ribbon));
         host.Unload();
     }

@@ -40,10 +40,12 @@ namespace PriroVel
             switch (args.InstallationStatus)
             {
                 case Microsoft.VisualStudio.Tools.Applications.Deployment.AddInInstallationStatus.InitialInstall:
-                    Registry.CurrentUser.CreateSubKey("SOFTWARE\\braritor\\OutlookAddIn").SetValue("Version", args.Version);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\braritor\\OutlookAddIn"))
+                        key.SetValue("Version", args.Version);
                     break;
                 case Microsoft.VisualStudio.Tools.Applications.Deployment.AddInInstallationStatus.Update:
-                    Registry.CurrentUser.CreateSubKey("SOFTWARE\\braritor\\OutlookAddIn").SetValue("Version", args.Version);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\braritor\\OutlookAddIn"))
+                        key.SetValue("Version", args.Version);
                     break;
                 case Microsoft.VisualStudio.Tools.Applications.Deployment.AddInInstallationStatus.Uninstall:
                     doCleanUp();

@@ -682,6 +682,7 @@ namespace PriroVel
                 throw new TDException(TDStrings.InternalError, ex.Message);
             }
              rstr.Close();
+             response.close();
 
              return reply.emailSent;
         }
@@ -924,12 +925,13 @@ namespace PriroVel
             string[] minVerParts = minVersionStr.Split(new Char[] { '.' });
             if (parts.Length != 4)
                 return false;
-            if (safeConvert(parts[0]) < Int32.Parse(minVerParts[0]))
-                return false;
-            if (safeConvert(parts[1]) < Int32.Parse(minVerParts[1]))
-                return false;
-            if (safeConvert(parts[2]) < Int32.Parse(minVerParts[2]))
-                return false;
+            // The first part that differs decides, so 5.0.0 passes a minimum of 4.6.4.
+            if (safeConvert(parts[0]) != Int32.Parse(minVerParts[0]))
+                return safeConvert(parts[0]) > Int32.Parse(minVerParts[0]);
+            if (safeConvert(parts[1]) != Int32.Parse(minVerParts[1]))
+                return safeConvert(parts[1]) > Int32.Parse(minVerParts[1]);
+            if (safeConvert(parts[2]) != Int32.Parse(minVerParts[2]))
+                return safeConvert(parts[2]) > Int32.Parse(minVerParts[2]);
             return true;
         }
 
@@ -1402,7 +1404,7 @@ namespace PriroVel
             // Remove Illegal Characters.
             char[] illegalChars = Path.GetInvalidFileNameChars();
             int i = 0;
-            while ((i = name.IndexOfAny(illegalChars)) > 0)
+            while ((i = name.IndexOfAny(illegalChars)) >= 0)
                 name = name.Remove(i, 1);
 
             // Trim whitespace and trailing dots
@@ -1653,7 +1655,7 @@ namespace PriroVel
             string ext = Path.GetExtension(originalFileName);
             string path = "/" + subPath;
             if (addr != null)
-                path += addr + "/";
+                path += addressToFolderName(addr) + "/";
 
             string cmd = "getFullFolderContent?trashed=False&spaceId=" + connectionInfo.spaceId.ToString() + "&filePath=" + Uri.EscapeDataString(path);
             TDResponse response = call(cmd, "", "GET");

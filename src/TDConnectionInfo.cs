@@ -122,6 +122,7 @@ namespace PriroVel
                 if (key != null)
                 {
                     String readString = TDUtils.readProtectedKey(key, TD_AGENT_INFO_KEY_NAME);
+                    key.Close();
                     // An empty stored value means nothing was saved yet; this returns false with
                     // no message.
                     if (readString.Length > 0)
@@ -339,7 +340,7 @@ namespace PriroVel
                 try
                 {
                     DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(AgentInfo));
-                    stream = new FileStream(file, FileMode.Open);
+                    stream = new FileStream(file, FileMode.Open, FileAccess.Read);
                     info = (AgentInfo)serializer.ReadObject(stream);
                     stream.Close();
                     stream = null;
@@ -405,8 +406,8 @@ namespace PriroVel
 				    MemoryStream stream = new MemoryStream();
 				    serializer.WriteObject(stream, tdAgentInfo);
 				    String writeString = Encoding.UTF8.GetString(stream.ToArray());
-				    TDUtils.storeProtectedKey(Registry.CurrentUser.CreateSubKey("SOFTWARE\\braritor\\OutlookAddIn"),
-					    TD_AGENT_INFO_KEY_NAME, writeString);
+				    using (RegistryKey key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\braritor\\OutlookAddIn"))
+					    TDUtils.storeProtectedKey(key, TD_AGENT_INFO_KEY_NAME, writeString);
 			    }
 			    catch (Exception e)
 			    {

@@ -125,6 +125,7 @@ namespace PriroVel
                     }
                 }
                 mailPreferences.Close();
+                addInPreferences.Close();
                 // Outlook reads this limit only at start-up, so the user is told to restart unless
                 // prompts are suppressed.
                 if (!TDUtils.noShow)

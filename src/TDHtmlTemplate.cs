@@ -70,6 +70,7 @@ namespace PriroVel
                     htmlWrapper = PriroVel.Properties.Resources.Outlookwrapper;
                     rKey.SetValue("HtmlWrapperTemplate", htmlWrapper);
                 }
+                rKey.Close();
             }
             return htmlWrapper;
         }
@@ -77,8 +78,8 @@ namespace PriroVel
         public static void setHtmlTemplate(string template)
         {
             // Rejected templates are neither stored nor cached, so the previous template stays in
-            // effect.
-            if (template.IndexOf("Target-URL") == -1)
+            // effect. The placeholder must stand after the customization comment, which is dropped.
+            if (stripHtmlComment(template).IndexOf("Target-URL") == -1)
             {
                 TDUtils.showMessage(TDStrings.BadHtmlWrapperText, TDStrings.BadHtmlWrapper, MessageBoxIcon.Error);
             }
@@ -88,6 +89,7 @@ namespace PriroVel
                 if (rKey != null)
                 {
                     rKey.SetValue("HtmlWrapperTemplate", template);
+                    rKey.Close();
                 }
                 htmlWrapperTemplate = stripHtmlComment(template);
             }
@@ -100,6 +102,7 @@ namespace PriroVel
             if (rKey != null)
             {
                 rKey.SetValue("HtmlWrapperTemplate", htmlWrapper);
+                rKey.Close();
             }
             htmlWrapperTemplate = stripHtmlComment(htmlWrapper);
         }

@@ -68,6 +68,7 @@ namespace PriroVel
             {
                 defaults.SetValue("OutlookLogPath", TDLogging.logPath);
                 defaults.SetValue("ActivateLogging", TDLogging.activateLogging);
+                defaults.Close();
             }
         }
 

@@ -413,6 +413,8 @@ namespace PriroVel
                         else
                         {
                             this.user = name;
+                            // Set before the old device is deregistered, which may throw.
+                            this.version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                             // A new shadow key replaces an earlier device, so the old one is
                             // deregistered and the rate counter is left unchanged.
                             if (origShadowkey != null && origShadowkey != this.shadowkey)
@@ -433,7 +435,6 @@ namespace PriroVel
                                     this.newRegCount = 1;
                                 }
                             }
-                            this.version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                         }
                     }
                 }

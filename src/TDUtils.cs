@@ -203,7 +203,7 @@ namespace PriroVel
 			if (val != null)
 			{
 				string regVersion = (string)val;
-				if (appVersion.ToString() == regVersion) return;
+				if (appVersion.ToString() == regVersion) { key.Close(); return; }
 				string[] regVersionParts = regVersion.Split('.');
 				// An absent version, or one without four dotted parts, gets the renames.
 				if (regVersionParts.Length == 4)

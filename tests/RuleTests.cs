@@ -56,6 +56,15 @@ namespace PriroVel.Tests
         }
 
         [Fact]
+        public void ServerVersionComparesItsPartsInOrder()
+        {
+            System.Reflection.MethodInfo check = typeof(TDClient).GetMethod("checkVersion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.True((bool)check.Invoke(null, new object[] { "5.0.0.0", "4.6.4" }));
+            Assert.True((bool)check.Invoke(null, new object[] { "4.6.4.0", "4.6.4" }));
+            Assert.False((bool)check.Invoke(null, new object[] { "4.5.9.0", "4.6.4" }));
+        }
+
+        [Fact]
         public void DisplayUnits()
         {
             Assert.Equal("1023 Bytes", TDUtils.dispayUnits(1023));

@@ -118,11 +118,11 @@ namespace PriroVel {
 			StandardAttachmentButton.Text = TDBrand.brandedString(TDStrings.BrandedStandardAttachmentButton);
 			StandardAttachmentButton.Visible = !isTDAttachment;
 
-			int expiryNumber = (int)_expireTime;
+			// Under one hour, zero included, opens at one hour, the least the spin box takes.
+			int expiryNumber = Math.Max((int)_expireTime, 3600);
 			// Pick the largest unit that divides the seconds evenly; weeks must be tested before
 			// days because every week multiple is also a day multiple. 1209600 gives 2 weeks,
-			// 90000 gives 25 hours, and 5400 truncates to 1 hour. Zero lands in weeks with Value
-			// 0, below the Minimum of 1, which NumericUpDown rejects with an exception.
+			// 90000 gives 25 hours, and 5400 truncates to 1 hour.
 			if(expiryNumber % (86400*7) == 0) {
 				// This fires defaultExpirey_UnitsChanged, so the items added above must already
 				// exist.
@@ -136,9 +136,9 @@ namespace PriroVel {
 				convertExpiry = 3600;
 			}
 
-			// Value is set before Maximum, so a stored expiry beyond ten years is clamped down by
-			// the Maximum setter.
-			expireyTime.Value = (decimal) (expiryNumber / convertExpiry);
+			// Selecting the unit above already set its Maximum, so a stored expiry beyond ten years
+			// is clamped to it here.
+			expireyTime.Value = Math.Min((decimal) (expiryNumber / convertExpiry), expireyTime.Maximum);
 			expireyTime.Maximum = (decimal) (maxExpiry / convertExpiry);
 		}
 

@@ -124,6 +124,7 @@ namespace PriroVel
 				{
 					return;
 				}
+				string path = null;
 				try
 				{
 					if (attachment.Type == Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue &&
@@ -153,7 +154,6 @@ namespace PriroVel
                                 lastFile.Clear();
 						}
 
-						string path;
 						if (alreadyAdded)
 						{
                             // An attachment already in the item has no temporary path, so it is
@@ -168,12 +168,13 @@ namespace PriroVel
 						TDLogging.log("handleMyAttachmentAdd: attachFile: " + attachment.DisplayName);
 						if (TDAddIn.LoadedTDAddIn.attachFile(path, "", attachment.DisplayName, isSend, false, lengthBytes >= 20*1048576))
 						{
+							// The name is read before a delete, after which the attachment is gone.
+							if (isRTF)
+                                lastFile.Add(attachment.DisplayName);
 							if (alreadyAdded)
                                 attachment.Delete();
                             cancel = true;
 							lastAttachment = System.DateTime.Now.AddSeconds(3);
-							if (isRTF)
-                                lastFile.Add(attachment.DisplayName);
                         }
 						else
 						{
@@ -191,6 +192,9 @@ namespace PriroVel
 						TDStrings.loadAnyway);
 					TDLogging.log(internalMessage);
 					TDLogging.logStackTrace(e);
+					// The temp copy of an already added attachment goes on failure too.
+					if (alreadyAdded && path != null)
+						File.Delete(path);
 					DialogResult result = MessageBox.Show(internalMessage, TDStrings.UploadFailed, MessageBoxButtons.YesNo,
 						MessageBoxIcon.Hand);
 					// After a failure the user picks: Yes keeps the native attachment, No cancels

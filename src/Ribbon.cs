@@ -159,8 +159,12 @@ namespace PriroVel
 					// Encoding.UTF8.GetBytes writes no byte order mark, so the file holds the bare
 					// UTF-8 text.
 					Byte[] bytes = System.Text.Encoding.UTF8.GetBytes(curr);
-					fileStream.Write(bytes, 0, bytes.Length);
-					fileStream.Close();
+					try {
+						fileStream.Write(bytes, 0, bytes.Length);
+					}
+					finally {
+						fileStream.Close();
+					}
 				}
 			}
 		}
@@ -170,7 +174,13 @@ namespace PriroVel
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 			openFileDialog.Filter = TDStrings.TDHtmlTemplate + " (*.html)|*.html|All files (*.*)|*.*";
 			if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-				TDHtmlTemplate.setHtmlTemplate(File.ReadAllText(openFileDialog.FileName));
+				try {
+					TDHtmlTemplate.setHtmlTemplate(File.ReadAllText(openFileDialog.FileName));
+				}
+				catch (System.Exception e) {
+					TDUtils.showMessage(e.Message, TDStrings.BadHtmlWrapper, MessageBoxIcon.Hand);
+					TDLogging.logStackTrace(e);
+				}
 			}
 		}
 

@@ -102,6 +102,7 @@ namespace PriroVel {
 				this.logPathTextBox.Text = folderBrowserDialog.SelectedPath;
 				setSaveEnabled();
 			}
+			folderBrowserDialog.Dispose();
 		}
 
 		private void saveButton_Click(object sender, System.EventArgs e) {

@@ -1466,7 +1466,7 @@ namespace PriroVel
                 string reply = "";
                 if (rstr != null)
                 {
-                    reply = new StreamReader(rstr, Encoding.ASCII).ReadToEnd();
+                    reply = new StreamReader(rstr, Encoding.UTF8).ReadToEnd();
                     rstr.Close();
                 }
 

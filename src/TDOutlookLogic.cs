@@ -72,11 +72,15 @@ public class TDOutlookLib32
             return sendQuery(request, method, body, timeout, out status);
 
         // The handle is kept in a field while the query runs so that cancelTDQuery, called from
-        // another thread, can reach it. It is reset to 0 once freed.
+        // another thread, can reach it. It is freed and reset to 0 under the lock that
+        // cancelTDQuery takes, so a cancel never gets a freed handle.
         handle = getHandle();
         h = sendQueryEx(handle, request, method, body, timeout, out status);
-        freeHandle(handle);
-        handle = 0;
+        lock (this)
+        {
+            freeHandle(handle);
+            handle = 0;
+        }
         return h;
     }
 
@@ -86,7 +90,8 @@ public class TDOutlookLib32
             return;
 
         // This cancels only the query currently in flight. Between queries the handle is 0.
-        cancelQuery(handle);
+        lock (this)
+            cancelQuery(handle);
     }
 
     public bool initDll (string log)
@@ -182,8 +187,11 @@ public class TDOutlookLib64
 
         handle = getHandle();
         h = sendQueryEx(handle, request, method, body, timeout, out status);
-        freeHandle(handle);
-        handle = 0;
+        lock (this)
+        {
+            freeHandle(handle);
+            handle = 0;
+        }
         return h;
     }
 
@@ -192,7 +200,8 @@ public class TDOutlookLib64
         if (version == 1)
             return;
 
-        cancelQuery(handle);
+        lock (this)
+            cancelQuery(handle);
     }
 
     public bool initDll(string log)
@@ -566,7 +575,7 @@ namespace PriroVel
             // A non-null backgroundConnection marks a running task. RunWorkerCompleted clears it.
             backgroundConnection = new TDClient(ref spaceConfig);
             backgroundCanceled = false;
-            backgroundWorker1.RunWorkerAsync(); // start the background thread
+            backgroundWorker1.RunWorkerAsync(userTextBox.Text); // start the background thread with the typed user
 
         }
 
@@ -604,7 +613,7 @@ namespace PriroVel
                 // can crash if form is closed while waiting for TD client...
                 if (!backgroundCanceled)
                 {
-                    isRegistered = reg.register(userTextBox.Text);
+                    isRegistered = reg.register((string)e.Argument);
                 }
             }
 

@@ -434,7 +434,9 @@ namespace PriroVel
 
             // Rich text bodies always get the inline form, overriding the stored default. This
             // throws if no mail item is current.
-            htmlBody = GetCurrentMailItem().BodyFormat == Outlook.OlBodyFormat.olFormatRichText;
+            Outlook.MailItem currentMailItem = GetCurrentMailItem();
+            htmlBody = currentMailItem.BodyFormat == Outlook.OlBodyFormat.olFormatRichText;
+            Marshal.ReleaseComObject(currentMailItem);
 
             if (htmlBody)
                 inline = true;
@@ -505,6 +507,7 @@ namespace PriroVel
 
             Outlook.MailItem currentMailItem = this.GetCurrentMailItem();
             Outlook.Inspector inspector = this.Application.ActiveInspector();
+            if (inspector != null) Marshal.ReleaseComObject(inspector);
             if (currentMailItem == null)
                 return;
             Outlook.UserProperties props = currentMailItem.UserProperties;
@@ -513,13 +516,20 @@ namespace PriroVel
             if (prop != null)
             {
                 string stored = prop.Value;
-                // Both decryption and parsing sit outside the try below, so a value that is not
-                // Base64, fails to decrypt or is not UTF-8 throws out of getDefaults and leaves
-                // props and currentMailItem unreleased.
+                // A value that is not Base64 or fails to decrypt, e.g. stored under another
+                // profile, reads as empty and is cleared below as malformed.
                 if (stored != "")
                 {
-                    byte[] decrypted = TDUtils.unprotectedData(System.Convert.FromBase64String(stored));
-                    stored = System.Text.Encoding.UTF8.GetString(decrypted);
+                    try
+                    {
+                        byte[] decrypted = TDUtils.unprotectedData(System.Convert.FromBase64String(stored));
+                        stored = System.Text.Encoding.UTF8.GetString(decrypted);
+                    }
+                    catch (Exception ex)
+                    {
+                        TDLogging.log("getDefaults() decryption error: " + ex.Message);
+                        stored = "";
+                    }
                     char[] delimeters = { ':' };
                     // Seven fields are expected: expire, valid-until file time, inline, useForAll,
                     // password, title, standardAttachment. A limit of 8 lets an eighth piece

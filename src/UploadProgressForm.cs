@@ -103,9 +103,18 @@ namespace PriroVel
 			Stream stream = response.getResponseStream();
 			if (stream != null)
 			{
-				string data = new StreamReader(stream, Encoding.ASCII).ReadToEnd();
-				uploadReply = Encoding.ASCII.GetBytes(data);
-				stream.Close();
+				// The reply's bytes are kept as they came, and the stream is closed even when a
+				// read fails.
+				try
+				{
+					MemoryStream data = new MemoryStream();
+					stream.CopyTo(data);
+					uploadReply = data.ToArray();
+				}
+				finally
+				{
+					stream.Close();
+				}
 			}
 			statusDescription = response.statusDescription();
 			uploadRunning = false;
@@ -113,10 +122,15 @@ namespace PriroVel
 		}
 
 		/// <summary>
-		/// RunWorkerCompleted runs on the UI thread, after uploadRunning was cleared.
+		/// RunWorkerCompleted runs on the UI thread. When the worker threw, uploadRunning is still
+		/// set; it is cleared here and the error kept, as completionHandler does, unless cancelled.
 		/// </summary>
 		private void localClientThreadCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
+			uploadRunning = false;
+			if (e.Error != null && !uploadCanceled)
+				uploadError = String.Format("{0}\n{1}: \n{2}\n", TDStrings.ErrorUploadingFile,
+					TDStrings.ErrorText, e.Error.Message);
 			Close();
 		}
 
@@ -174,11 +188,11 @@ namespace PriroVel
 		}
 
 		/// <summary>
-		/// Only call this after a reply was stored. A null uploadReply makes MemoryStream throw.
+		/// Null when no reply was stored, as after a failed or cancelled upload.
 		/// </summary>
 		public Stream getResponseStream()
 		{
-			return new MemoryStream(uploadReply);
+			return uploadReply == null ? null : new MemoryStream(uploadReply);
 		}
 	}
 }

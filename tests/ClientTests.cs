@@ -70,7 +70,7 @@ namespace PriroVel.Tests
         {
             TDConnectionInfo.AgentInfo info = new TDConnectionInfo.AgentInfo { spaceName = Env.Space };
             TDClient client = new TDClient(ref info);
-            string stem = "local-" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            string stem = "local-grüße-" + Guid.NewGuid().ToString("N").Substring(0, 6);
             string file = Env.TempFile(stem + ".txt", "from the local client");
             Ui.Run(() =>
             {
@@ -87,6 +87,26 @@ namespace PriroVel.Tests
                 client.publishAttachment(ref att);
                 Assert.False(att.passwordProtected);
                 Assert.Equal("from the local client", new WebClient().DownloadString(att.publishedUrl));
+
+                // the local client's reply keeps its bytes: the listing names the file as it is
+                UploadProgressForm listing = new UploadProgressForm(new TDRequest("/api/getFullFolderContent?trashed=False&spaceId=" + info.spaceId + "&filePath=%2F", null), "listing");
+                listing.ShowDialog();
+                Assert.Contains(stem + ".txt", new StreamReader(listing.getResponseStream()).ReadToEnd());
+
+                // the local client gone: the upload window closes and the upload fails
+                string server = Environment.GetEnvironmentVariable("OUTLOOKLIB_SERVER");
+                Environment.SetEnvironmentVariable("OUTLOOKLIB_SERVER", "127.0.0.1:1");
+                TDOutlookLib.reloadLib();
+                try
+                {
+                    TDException gone = Assert.Throws<TDException>(() => client.uploadFile(ref att, null, stem + "-2.txt"));
+                    Assert.Equal(TDStrings.ConnectionTestCaption, gone.errorTitle);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("OUTLOOKLIB_SERVER", server);
+                    TDOutlookLib.reloadLib();
+                }
             });
         }
 

@@ -140,6 +140,10 @@ namespace PriroVel.Tests
                 Assert.Contains("<a href=\"" + url + "\">" + Path.GetFileName(two) + "</a>", mail.HTMLBody);
                 Assert.Equal(2, addIn.getAssociatedAttachments(mail).getAttachmentList().Split(new[] { "fileId" }, StringSplitOptions.None).Length - 1);
 
+                // a stored expiry past ten years opens at the cap, one under an hour at one hour
+                Assert.Equal(3650, Ui.Field<NumericUpDown>(new AttachmentsForm("a", "a", "", "", 20 * 365 * 86400, false, true, false), "expireyTime").Value);
+                Assert.Equal(1, Ui.Field<NumericUpDown>(new AttachmentsForm("a", "a", "", "", 0, false, true, false), "expireyTime").Value);
+
                 // "No Secure Attachment" leaves the file to Outlook: nothing is uploaded
                 Ui.Answer<AttachmentsForm>(form => Ui.Click(form, "StandardAttachmentButton"));
                 Assert.False(addIn.attachFile(one, "", "native.txt", false, false));

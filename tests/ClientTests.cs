@@ -94,19 +94,11 @@ namespace PriroVel.Tests
                 Assert.Contains(stem + ".txt", new StreamReader(listing.getResponseStream()).ReadToEnd());
 
                 // the local client gone: the upload window closes and the upload fails
-                string server = Environment.GetEnvironmentVariable("OUTLOOKLIB_SERVER");
-                Environment.SetEnvironmentVariable("OUTLOOKLIB_SERVER", "127.0.0.1:1");
-                TDOutlookLib.reloadLib();
-                try
+                Env.WithoutLocalClient(() =>
                 {
                     TDException gone = Assert.Throws<TDException>(() => client.uploadFile(ref att, null, stem + "-2.txt"));
                     Assert.Equal(TDStrings.ConnectionTestCaption, gone.errorTitle);
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("OUTLOOKLIB_SERVER", server);
-                    TDOutlookLib.reloadLib();
-                }
+                });
             });
         }
 

@@ -181,20 +181,12 @@ namespace PriroVel.Tests
                 Assert.False(local.connectionOK());
                 Assert.False(local.registeredOK());
 
-                string server = Environment.GetEnvironmentVariable("OUTLOOKLIB_SERVER");
-                Environment.SetEnvironmentVariable("OUTLOOKLIB_SERVER", "127.0.0.1:1");
-                TDOutlookLib.reloadLib();
-                try
+                Env.WithoutLocalClient(() =>
                 {
                     Ui.Click(local, "testButton");
                     waitForStatus(local);
                     Assert.Equal(TDStrings.NoConnection, Ui.Field<Label>(local, "StatusInfoLabel").Text);
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("OUTLOOKLIB_SERVER", server);
-                    TDOutlookLib.reloadLib();
-                }
+                });
                 local.Close();
             });
         }

@@ -95,6 +95,24 @@ namespace PriroVel.Tests
                 key.DeleteValue("RegistrationInfo", false);
         }
 
+        /// <summary>Runs action with the native library pointed at a port where no local client
+        /// answers, then points it back at the server stand-in.</summary>
+        public static void WithoutLocalClient(Action action)
+        {
+            string server = Environment.GetEnvironmentVariable("OUTLOOKLIB_SERVER");
+            Environment.SetEnvironmentVariable("OUTLOOKLIB_SERVER", "127.0.0.1:1");
+            TDOutlookLib.reloadLib();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("OUTLOOKLIB_SERVER", server);
+                TDOutlookLib.reloadLib();
+            }
+        }
+
         public static RegistryKey AddInRegistry()
         {
             return Registry.CurrentUser.CreateSubKey(AddInKey);

@@ -119,7 +119,7 @@ namespace PriroVel {
 			StandardAttachmentButton.Visible = !isTDAttachment;
 
 			// Under one hour, zero included, opens at one hour, the least the spin box takes.
-			int expiryNumber = Math.Max((int)_expireTime, 3600);
+			int expiryNumber = Math.Max(_expireTime, 3600);
 			// Pick the largest unit that divides the seconds evenly; weeks must be tested before
 			// days because every week multiple is also a day multiple. 1209600 gives 2 weeks,
 			// 90000 gives 25 hours, and 5400 truncates to 1 hour.
@@ -147,7 +147,7 @@ namespace PriroVel {
 
 			
 
-		private void togglePasswordDisxplayAction(object sender, EventArgs e) {
+		private void togglePasswordDisplayAction(object sender, EventArgs e) {
 			passwordBox.UseSystemPasswordChar = !passwordBox.UseSystemPasswordChar;
 		}
 
@@ -435,7 +435,7 @@ namespace PriroVel {
             this.showPasswordCheckBox.TabIndex = 7;
             this.showPasswordCheckBox.Text = "Show Password";
             this.showPasswordCheckBox.UseVisualStyleBackColor = true;
-            this.showPasswordCheckBox.Click += new System.EventHandler(this.togglePasswordDisxplayAction);
+            this.showPasswordCheckBox.Click += new System.EventHandler(this.togglePasswordDisplayAction);
             // 
             // noUploadButton
             // 

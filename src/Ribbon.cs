@@ -53,15 +53,15 @@ namespace PriroVel
 
 		public Bitmap getTDIcon(Office.IRibbonControl control)
 		{
-			return (Bitmap)PriroVel.Properties.Resources.braritor.ToBitmap();
+			return PriroVel.Properties.Resources.braritor.ToBitmap();
 		}
 		public Bitmap getSettingsButton(Office.IRibbonControl control)
 		{
-            return (Bitmap)PriroVel.Properties.Resources.braritor.ToBitmap();
+            return PriroVel.Properties.Resources.braritor.ToBitmap();
    		}
 		public Bitmap getAttachmentButton(Office.IRibbonControl control)
 		{
-            return (Bitmap)PriroVel.Properties.Resources.attachment.ToBitmap();
+            return PriroVel.Properties.Resources.attachment.ToBitmap();
 	    }
 		public bool EnableControl(Office.IRibbonControl control)
 		{

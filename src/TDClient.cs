@@ -495,7 +495,7 @@ namespace PriroVel
             }
 
             checkAbort();
-            int statusCode = (int)response.statusCode();
+            int statusCode = response.statusCode();
             if (statusCode < 200 || statusCode > 299)
             {
                 status = ConnectionStatus.ConnectionError;
@@ -739,11 +739,11 @@ namespace PriroVel
             RegistrationReply reply;
             do
             {
-                AssemblyName name1 = Assembly.GetExecutingAssembly().GetName();
+                AssemblyName assemblyName = Assembly.GetExecutingAssembly().GetName();
                 // The JSON is built incrementally. Each optional field starts by closing the
                 // previous string value with a quote, and the final "\"}" closes the last one. Any
                 // new field must follow the same pattern.
-                string parameters = "{\"app\": \"outlook-plugin\", \"uuid\": \"" + jsonEscape(mguid) + "\", \"appid\": \"outlook-plugin\", \"appversion\": \"" + name1.Version.ToString()
+                string parameters = "{\"app\": \"outlook-plugin\", \"uuid\": \"" + jsonEscape(mguid) + "\", \"appid\": \"outlook-plugin\", \"appversion\": \"" + assemblyName.Version.ToString()
                         + "\", \"username\": \"" + jsonEscape(name)
                         + "\", \"distributorcode\": \"" + jsonEscape(TDBrand.distributorCode())
                         + "\", \"hostname\": \"" + jsonEscape(System.Environment.MachineName);
@@ -993,48 +993,48 @@ namespace PriroVel
             }
             catch { }
 
-            TDResponse response1 = doConnectionTest("about", ref status);
-            Stream rstr1 = response1.getResponseStream();
-            if (rstr1 == null)
+            TDResponse aboutResponse = doConnectionTest("about", ref status);
+            Stream aboutStream = aboutResponse.getResponseStream();
+            if (aboutStream == null)
             {
-                response1.close();
+                aboutResponse.close();
                 status = ConnectionStatus.InternalError;
                 throw new TDException(TDStrings.ConnectionTestCaption, TDStrings.UnexpectedReply + " (about)");
             }
 
-            ServerInfoReply reply1;
+            ServerInfoReply aboutReply;
             try
             {
                 DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(ServerInfoReply));
-                reply1 = (ServerInfoReply)serializer.ReadObject(rstr1);
+                aboutReply = (ServerInfoReply)serializer.ReadObject(aboutStream);
             }
             catch (Exception ex)
             {
                 status = ConnectionStatus.InternalError;
-                response1.close();
-                TDLogging.logSerializerException(rstr1);
-                if (rstr1 != null) rstr1.Close();
+                aboutResponse.close();
+                TDLogging.logSerializerException(aboutStream);
+                if (aboutStream != null) aboutStream.Close();
                 throw new TDException(TDStrings.InternalError, ex.Message);
             }
 
-            rstr1.Close();
-            response1.close();
+            aboutStream.Close();
+            aboutResponse.close();
             if (apiVersion == 0)
             {
-                if (reply1.versionNumber == null)
+                if (aboutReply.versionNumber == null)
                 {
                     status = ConnectionStatus.InternalError;
                     throw new TDException(TDStrings.ConnectionTestCaption, TDStrings.UnexpectedReply + " (versionNumber == null)");
                 }
 
-                if (!checkVersion(reply1.versionNumber, "4.6.4"))
+                if (!checkVersion(aboutReply.versionNumber, "4.6.4"))
                 {
                     status = ConnectionStatus.BadVersion;
                     throw new TDException(TDStrings.ConnectionTestCaption, TDStrings.OldVerionError + "4.6.4");
                 }
             }
 
-            connectionInfo.ImportVersionsPath = reply1.ImportVersionsPath;
+            connectionInfo.ImportVersionsPath = aboutReply.ImportVersionsPath;
         }
 
         /// <summary>
@@ -1574,8 +1574,8 @@ namespace PriroVel
                 if (downloadStream != null)
                     downloadStream.Close();
                 checkAbort();
-                int statusCode1 = (int)response.statusCode();
-                if (statusCode1 < 200 || statusCode1 > 299)
+                int statusCode = response.statusCode();
+                if (statusCode < 200 || statusCode > 299)
                 {
                     string errText = "";
                     downloadStream = response.getResponseStream();
@@ -1585,7 +1585,7 @@ namespace PriroVel
                         downloadStream.Close();
                     }
                     response.close();
-                    throw new TDException(TDStrings.NetworkError, cmd + "  (" + statusCode1.ToString() + "):" + response.statusDescription() + "\n" + errText);
+                    throw new TDException(TDStrings.NetworkError, cmd + "  (" + statusCode.ToString() + "):" + response.statusDescription() + "\n" + errText);
                 }
 
                 return response;

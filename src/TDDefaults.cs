@@ -173,9 +173,7 @@ namespace PriroVel
             defaultPassword = "";
             defaultTitle = "";
             defaultInlineAttachments = true;
-            // Default attachment handling mode is 2; the meaning of the number is defined by its
-            // users.
-            defaultAttachmentHandling = 2;
+            defaultAttachmentHandling = DefaultAttachmentStrategy.OutlookNativeSizeLimited;
             enableLargeFiles = false;
 
             Microsoft.Win32.RegistryKey defaults = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\braritor\\OutlookAddIn");

@@ -270,8 +270,7 @@ public class TDOutlookLib64
         // This is null until loadReply has run. The stream is read-only over the body array.
         if (body != null)
         {
-            MemoryStream fp = new MemoryStream(body, false);
-            return fp;
+            return new MemoryStream(body, false);
         }
         return null;
     }

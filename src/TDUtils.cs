@@ -196,8 +196,7 @@ namespace PriroVel
 			checkDone = true;
 			Version appVersion = Assembly.GetExecutingAssembly().GetName().Version;
 			RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\braritor\\OutlookAddIn", true);
-			object val = null;
-			val = key.GetValue("Version");
+			object val = key.GetValue("Version");
 			// no version, so less than 0.2.33, modify accordingly
 			bool changeKeys = true;
 			if (val != null)

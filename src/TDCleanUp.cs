@@ -40,9 +40,6 @@ namespace PriroVel
             switch (args.InstallationStatus)
             {
                 case Microsoft.VisualStudio.Tools.Applications.Deployment.AddInInstallationStatus.InitialInstall:
-                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\braritor\\OutlookAddIn"))
-                        key.SetValue("Version", args.Version);
-                    break;
                 case Microsoft.VisualStudio.Tools.Applications.Deployment.AddInInstallationStatus.Update:
                     using (RegistryKey key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\braritor\\OutlookAddIn"))
                         key.SetValue("Version", args.Version);

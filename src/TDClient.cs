@@ -926,12 +926,13 @@ namespace PriroVel
             if (parts.Length != 4)
                 return false;
             // The first part that differs decides, so 5.0.0 passes a minimum of 4.6.4.
-            if (safeConvert(parts[0]) != Int32.Parse(minVerParts[0]))
-                return safeConvert(parts[0]) > Int32.Parse(minVerParts[0]);
-            if (safeConvert(parts[1]) != Int32.Parse(minVerParts[1]))
-                return safeConvert(parts[1]) > Int32.Parse(minVerParts[1]);
-            if (safeConvert(parts[2]) != Int32.Parse(minVerParts[2]))
-                return safeConvert(parts[2]) > Int32.Parse(minVerParts[2]);
+            for (int i = 0; i < 3; i++)
+            {
+                int part = safeConvert(parts[i]);
+                int minPart = Int32.Parse(minVerParts[i]);
+                if (part != minPart)
+                    return part > minPart;
+            }
             return true;
         }
 

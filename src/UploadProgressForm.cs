@@ -129,8 +129,7 @@ namespace PriroVel
 		{
 			uploadRunning = false;
 			if (e.Error != null && !uploadCanceled)
-				uploadError = String.Format("{0}\n{1}: \n{2}\n", TDStrings.ErrorUploadingFile,
-					TDStrings.ErrorText, e.Error.Message);
+				uploadError = uploadErrorText(e.Error);
 			Close();
 		}
 
@@ -141,6 +140,11 @@ namespace PriroVel
 			uploadProgressBar.Value = (int)(e.BytesSent * 100 / e.TotalBytesToSend);
 			remainingValueLabel.Text = String.Format("{0} {1} : {2}.", 
 				TDStrings.Uploaded, TDUtils.dispayUnits(e.BytesSent), TDUtils.dispayUnits(e.TotalBytesToSend));
+		}
+
+		private static string uploadErrorText(Exception error)
+		{
+			return String.Format("{0}\n{1}: \n{2}\n", TDStrings.ErrorUploadingFile, TDStrings.ErrorText, error.Message);
 		}
 
 		private void completionHandler(object sender, System.Net.UploadFileCompletedEventArgs e)
@@ -160,8 +164,7 @@ namespace PriroVel
 							statusDescription = wr.StatusDescription;
 						}
 					}
-					uploadError = String.Format("{0}\n{1}: \n{2}\n", TDStrings.ErrorUploadingFile,
-						TDStrings.ErrorText, e.Error.Message);
+					uploadError = uploadErrorText(e.Error);
 				}
 				else
 				{
